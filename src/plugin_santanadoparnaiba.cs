@@ -141,6 +141,7 @@ namespace plugins
             string cep = "";
             string email = "";
             string enderecoOriginal = "";
+            totallinhas = 0;
             for (int nfse = 0; nfse < envio.EnviarLoteRpsEnvio.LoteRps.ListaRps.Length; nfse++)
             {
                 tcInfDeclaracaoPrestacaoServico InfDeclaracaoPrestacaoServico = envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[nfse].InfDeclaracaoPrestacaoServico;
@@ -149,7 +150,7 @@ namespace plugins
                 // Registro 2
                 numeroNFSe = envio.ComplementoRps[nfse].IdentificacaoRps.Numero.ToString();
                 dataEmissao = this.data(
-                    envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.DataEmissao);
+                    envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[nfse].InfDeclaracaoPrestacaoServico.Rps.DataEmissao);
                 // Service place is "2" when the provider's municipality code differs from the
                 // service's municipality code, otherwise "1".
                 if (envio.ComplementoLote.DadosPrestador.Endereco.CodigoMunicipio !=
@@ -290,8 +291,10 @@ namespace plugins
                 razaosocial = InfDeclaracaoPrestacaoServico.Tomador.RazaoSocial;
                 inscMunicipal = InfDeclaracaoPrestacaoServico.Prestador.InscricaoMunicipal;
                 // Only the first matching complement supplies the taker's city and state
-                // registration. When none matches, both keep the values from the previous receipt,
-                // because they are declared outside the loop.
+                // registration. Reset on every receipt so that, when none matches, both are blank
+                // rather than the previous receipt's.
+                municipio = "";
+                inscEstadual = "";
                 if (envio.ComplementoRps != null)
                 {
                     for (int i = 0; i < envio.ComplementoRps.Length; i++)
@@ -346,7 +349,8 @@ namespace plugins
             );
         }
         /// <summary>
-        /// Counts the lines written by Registro2, three per receipt (records 2, 3 and 4). Registro9
+        /// Counts the lines written by Registro2 for the current lot, three per receipt (records 2, 3
+        /// and 4), starting at 0 for each lot. Registro9
         /// writes it as the trailer total, so 5 receipts give "0000015".
         /// </summary>
         private int totallinhas = 0;
@@ -365,10 +369,10 @@ namespace plugins
 
 
             // The file name is the folder, the trimmed Arquivo and the lot number. The dot check
-            // looks at the whole path, folder included, and ".txt" is added only when no dot
-            // appears anywhere in it.
+            // looks at the file's own name only, and ".txt" is added when it has no dot, whatever
+            // the folder is.
             string nomeArquivo = url + @"\" + envio.Arquivo.Trim() + "_" + envio.EnviarLoteRpsEnvio.LoteRps.NumeroLote;
-            if (!nomeArquivo.Contains("."))
+            if (!nomeArquivo.Substring(url.Length + 1).Contains("."))
             {
                 nomeArquivo = nomeArquivo + ".txt";
             }
@@ -406,7 +410,7 @@ namespace plugins
         {
             // These operations have no file equivalent here, so they only return the
             // not-implemented reply.
-            resposta = Rotinas.OperacaoNaoImplementada("ConsultarLoteRps");
+            resposta = Rotinas.OperacaoNaoImplementada("EnviarLoteRpsSincrono");
         }
         public void BeltaroConsultarLoteRps(BeltaroConsultarLoteRpsEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
         {
@@ -415,17 +419,17 @@ namespace plugins
 
         public void BeltaroCancelarNfse(BeltaroCancelarNfseEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
         {
-            resposta = Rotinas.OperacaoNaoImplementada("ConsultarLoteRps");
+            resposta = Rotinas.OperacaoNaoImplementada("CancelarNfse");
         }
 
         public void BeltaroConsultarNfse(BeltaroConsultarNfseEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
         {
-            resposta = Rotinas.OperacaoNaoImplementada("ConsultarLoteRps");
+            resposta = Rotinas.OperacaoNaoImplementada("ConsultarNfse");
         }
 
         public void BeltaroConsultarNfseRps(BeltaroConsultarNfseRpsEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
         {
-            resposta = Rotinas.OperacaoNaoImplementada("ConsultarLoteRps");
+            resposta = Rotinas.OperacaoNaoImplementada("ConsultarNfseRps");
         }
         private void ConsultarSituacao(BeltaroConsultarLoteRpsEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
         {

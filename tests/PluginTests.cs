@@ -75,6 +75,7 @@ public class PluginTests
     [Fact]
     public void OperacoesSemArquivo_RespondemNaoImplementada()
     {
+        string[] operacoes = { "EnviarLoteRpsSincrono", "ConsultarLoteRps", "CancelarNfse", "ConsultarNfse", "ConsultarNfseRps" };
         string[] respostas = new string[5];
         plugin.BeltaroEnviarLoteRpsSincrono(Lote(), Path.GetTempPath(), null, 1, 1, ref respostas[0]);
         plugin.BeltaroConsultarLoteRps(new BeltaroConsultarLoteRpsEnvio(), "", null, ref respostas[1]);
@@ -82,10 +83,11 @@ public class PluginTests
         plugin.BeltaroConsultarNfse(new BeltaroConsultarNfseEnvio(), "", null, ref respostas[3]);
         plugin.BeltaroConsultarNfseRps(new BeltaroConsultarNfseRpsEnvio(), "", null, ref respostas[4]);
 
-        foreach (string resposta in respostas)
+        for (int i = 0; i < operacoes.Length; i++)
         {
-            Assert.Contains("não implementada", resposta);
-            Assert.DoesNotContain("<Codigo>00</Codigo>", resposta);
+            Assert.StartsWith("<" + operacoes[i] + "Resposta>", respostas[i]);
+            Assert.Contains("Operação " + operacoes[i] + " não implementada", respostas[i]);
+            Assert.DoesNotContain("<Codigo>00</Codigo>", respostas[i]);
         }
     }
 
@@ -119,6 +121,22 @@ public class PluginTests
     }
 
     [Fact]
+    public void Registro2_CadaRpsComSuaDataDeEmissao()
+    {
+        string[] linhas = Linhas(Lote());
+
+        Assert.Equal("20231101", linhas[1].Substring(13, 8));
+        Assert.Equal("20231105", linhas[4].Substring(13, 8));
+    }
+
+    [Fact]
+    public void Registro9_ContaSoAsLinhasDoProprioLote()
+    {
+        Assert.Equal("90000006", Linhas(Lote()).Last());
+        Assert.Equal("90000006", Linhas(Lote()).Last());
+    }
+
+    [Fact]
     public void TomadorEstrangeiro_EhEXT_ComEnderecoEmBrancoEUfEX()
     {
         string[] linhas = Linhas(Lote());
@@ -143,11 +161,24 @@ public class PluginTests
     }
 
     [Fact]
+    public void ComplementoQueNaoCasa_NaoLevaMunicipioNemInscricaoDoRpsAnterior()
+    {
+        BeltaroEnviarLoteRpsEnvio envio = Lote();
+        envio.ComplementoRps[1].IdentificacaoRps.Serie = "B";
+        string[] linhas = Linhas(envio);
+
+        Assert.Equal(new string(' ', 255), linhas[5].Substring(33, 255));
+        Assert.Equal(new string(' ', 20), linhas[6].Substring(97, 20));
+        Assert.Equal(new string(' ', 50), linhas[6].Substring(167, 50));
+    }
+
+    [Fact]
     public void NomeDoArquivo_GanhaTxtSoQuandoNaoTemPonto()
     {
         BeltaroEnviarLoteRpsEnvio envio = Lote();
         envio.Arquivo = "lote.rem";
 
         Assert.Equal("lote.rem_7", Path.GetFileName(Enviar(envio, out _)));
+        Assert.Equal("LOTE_7.txt", Path.GetFileName(Enviar(Lote(), out _, "lotes.2023")));
     }
 }
