@@ -288,7 +288,7 @@ namespace plugins
 
                 // Campo '2.3.6' do pdf
                 t2NumeroNota = envio.ComplementoRps[nfse].IdentificacaoRps.Numero.ToString();
-                razaosocial = InfDeclaracaoPrestacaoServico.Tomador.RazaoSocial;
+                razaosocial = InfDeclaracaoPrestacaoServico.Tomador?.RazaoSocial;
                 inscMunicipal = InfDeclaracaoPrestacaoServico.Prestador.InscricaoMunicipal;
                 // Only the first matching complement supplies the taker's city and state
                 // registration. Reset on every receipt so that, when none matches, both are blank
@@ -309,11 +309,12 @@ namespace plugins
                         }
                     }
                 }
-                // Street and number are joined with no separator between them.
-                logradouro = InfDeclaracaoPrestacaoServico.Tomador.Endereco.Endereco.TrimEnd() + InfDeclaracaoPrestacaoServico.Tomador.Endereco.Numero;
-                uf = InfDeclaracaoPrestacaoServico.Tomador.Endereco.Uf;
-                cep = this.num(InfDeclaracaoPrestacaoServico.Tomador.Endereco.Cep, 8);
-                email = InfDeclaracaoPrestacaoServico.Tomador.Contato.Email;
+                // Street and number are joined with no separator between them. A receipt with no
+                // taker leaves these fields blank (the zip code zeros); a taker with no contact, the e-mail.
+                logradouro = InfDeclaracaoPrestacaoServico.Tomador?.Endereco.Endereco.TrimEnd() + InfDeclaracaoPrestacaoServico.Tomador?.Endereco.Numero;
+                uf = InfDeclaracaoPrestacaoServico.Tomador?.Endereco.Uf;
+                cep = this.num(InfDeclaracaoPrestacaoServico.Tomador?.Endereco.Cep, 8);
+                email = InfDeclaracaoPrestacaoServico.Tomador?.Contato?.Email;
                 enderecoOriginal = logradouro;
 
                 // For foreign takers the address fields are set to a single space. alfa trims that

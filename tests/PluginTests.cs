@@ -152,6 +152,20 @@ public class PluginTests
     }
 
     [Fact]
+    public void RpsSemTomadorOuTomadorSemContato_GravaORegistro4ComCamposEmBranco()
+    {
+        BeltaroEnviarLoteRpsEnvio envio = Lote();
+        envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Tomador.Contato = null;
+        envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[1].InfDeclaracaoPrestacaoServico.Tomador = null;
+        string[] linhas = Linhas(envio);
+
+        Assert.Equal(new string(' ', 50), linhas[3].Substring(227, 50));
+        Assert.Equal("4" + new string(' ', 14) + "102".PadRight(12) + new string(' ', 50), linhas[6].Substring(0, 77));
+        Assert.Equal("  00000000", linhas[6].Substring(217, 10));
+        Assert.Equal("90000006", linhas[7]);
+    }
+
+    [Fact]
     public void Registro3_JuntaAsDescricoesDosComplementosQueCasamComBarra()
     {
         string[] linhas = Linhas(Lote());
