@@ -148,7 +148,7 @@ namespace plugins
                 tcValoresDeclaracaoServico valoresNfse = InfDeclaracaoPrestacaoServico.Servico.Valores;
                 tcDadosServico servico = InfDeclaracaoPrestacaoServico.Servico;
                 // Registro 2
-                numeroNFSe = envio.ComplementoRps[nfse].IdentificacaoRps.Numero.ToString();
+                numeroNFSe = InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero.ToString();
                 dataEmissao = this.data(
                     envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[nfse].InfDeclaracaoPrestacaoServico.Rps.DataEmissao);
                 // Service place is "2" when the provider's municipality code differs from the
@@ -239,13 +239,13 @@ namespace plugins
 
 
                 // Registro 3
-                t2control = envio.ComplementoRps[nfse].IdentificacaoRps.Numero.ToString();
+                t2control = InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero.ToString();
                 t2matricula = "000000000010000";
                 t2Categoria = "UM";
                 t2discriminacao = "";
                 // A complement counts as matching only when Numero, Serie and Tipo all equal the
-                // receipt's own RPS identification. Every match adds a description followed by
-                // "|", and alfa cuts the result to 255 characters.
+                // receipt's own RPS identification. Every match adds the receipt's description
+                // followed by "|", and alfa cuts the result to 255 characters.
                 if (envio.ComplementoRps != null)
                 {
                     for (int i = 0; i < envio.ComplementoRps.Length; i++)
@@ -254,7 +254,7 @@ namespace plugins
                         envio.ComplementoRps[i].IdentificacaoRps.Serie.Equals(InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Serie) &&
                         envio.ComplementoRps[i].IdentificacaoRps.Tipo.Equals(InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo))
                         {
-                            t2discriminacao = t2discriminacao+envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Servico.Discriminacao+"|";
+                            t2discriminacao = t2discriminacao+InfDeclaracaoPrestacaoServico.Servico.Discriminacao+"|";
                         }
                     }
                 }
@@ -287,7 +287,7 @@ namespace plugins
                 }
 
                 // Campo '2.3.6' do pdf
-                t2NumeroNota = envio.ComplementoRps[nfse].IdentificacaoRps.Numero.ToString();
+                t2NumeroNota = InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero.ToString();
                 razaosocial = InfDeclaracaoPrestacaoServico.Tomador?.RazaoSocial;
                 inscMunicipal = InfDeclaracaoPrestacaoServico.Prestador.InscricaoMunicipal;
                 // Only the first matching complement supplies the taker's city and state
