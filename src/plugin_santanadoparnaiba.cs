@@ -378,17 +378,18 @@ namespace plugins
                 nomeArquivo = nomeArquivo + ".txt";
             }
             Log.WriteLine("ARQUIVO " + nomeArquivo);
-            StreamWriter txt = new StreamWriter(nomeArquivo);
+            using (StreamWriter txt = new StreamWriter(nomeArquivo))
+            {
+                // The order matters: the header comes first, and Registro9 must run after Registro2
+                // because it reads the count that Registro2 builds.
+                this.Registro1(txt, envio);
+                this.Registro2(txt, envio);
+                this.Registro9(txt, envio);
 
-            // The order matters: the header comes first, and Registro9 must run after Registro2
-            // because it reads the count that Registro2 builds.
-            this.Registro1(txt, envio);
-            this.Registro2(txt, envio);
-            this.Registro9(txt, envio);
-
-            // Closing flushes the buffered text to the shared folder before the reply reports the
-            // file as generated.
-            txt.Close();
+                // Closing flushes the buffered text to the shared folder before the reply reports the
+                // file as generated; the using block closes it too when a record fails.
+                txt.Close();
+            }
 
             /* Testando se o configurador pediu para formatar retorno */
             if (Funcoes.FunGenericas.BuscaComplementosConfigurador(envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item, "formataResposta").Trim().ToLower().Equals("sim"))
