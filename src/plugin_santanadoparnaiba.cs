@@ -94,7 +94,7 @@ namespace plugins
             // The prefix is TipoRegistro1 followed by versaoLayOut. Next come the provider's
             // municipal registration as 8 zero-filled digits and the current date twice as
             // yyyyMMdd.
-            txt.WriteLine("1001" +
+            txt.WriteLine(TipoRegistro1 + versaoLayOut +
                  this.num(inscrMunic, 8) +
                 DateTime.Now.ToString("yyyyMMdd") +
                 DateTime.Now.ToString("yyyyMMdd")
@@ -216,7 +216,7 @@ namespace plugins
 
                 // Each field is forced to its fixed width by alfa, so the line length stays the
                 // same whatever the data is.
-                txt.WriteLine("2" +
+                txt.WriteLine(tipoRegistro2 +
                     this.alfa(numeroNFSe, 12) + // 2.2.3
                     this.alfa(dataEmissao, 8) + // 2.2.5
                     this.alfa(localPrestacao, 1) + // 2.2.43
@@ -264,7 +264,7 @@ namespace plugins
                 t2ValorServico = valor(valoresNfse.ValorServicos, "valor4");
 
                 totallinhas++;
-                txt.WriteLine("3" +
+                txt.WriteLine(tipoRegistro3 +
               this.alfa(t2control, 12) +
               this.alfa(t2matricula, 15) +
              this.alfa(t2Categoria, 5) +
@@ -327,7 +327,7 @@ namespace plugins
                     enderecoOriginal = " ";
                 }
                 totallinhas++;
-                txt.WriteLine("4" +
+                txt.WriteLine(tipoRegistro4 +
                     this.alfa(cpfTomador, 14) +
                     this.alfa(t2NumeroNota, 12) +
                     this.alfa(razaosocial, 50) +
@@ -345,7 +345,7 @@ namespace plugins
         private void Registro9(StreamWriter txt, BeltaroEnviarLoteRpsEnvio envio)
         {
 
-            txt.WriteLine("9" +
+            txt.WriteLine(TipoRegistro9 +
             this.num(totallinhas, 7)
             );
         }
