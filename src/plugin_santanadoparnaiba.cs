@@ -89,8 +89,7 @@ namespace plugins
         }
         private void Registro1(StreamWriter txt, BeltaroEnviarLoteRpsEnvio envio)
         {
-            string inscrMunic = "";
-            inscrMunic = envio.ComplementoLote.DadosPrestador.IdentificacaoPrestador.InscricaoMunicipal;
+            string inscrMunic = envio.ComplementoLote.DadosPrestador.IdentificacaoPrestador.InscricaoMunicipal;
             // The prefix is TipoRegistro1 followed by versaoLayOut. Next come the provider's
             // municipal registration as 8 zero-filled digits and the current date twice as
             // yyyyMMdd.
@@ -395,9 +394,8 @@ namespace plugins
             if (Funcoes.FunGenericas.BuscaComplementosConfigurador(envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item, "formataResposta").Trim().ToLower().Equals("sim"))
             {
                 /* Formatando Retorno */
-                DateTime dt = DateTime.Now;
                 // The reply uses the ISO-like local time without a time zone.
-                string DataRecebimento = dt.ToString("yyyy-MM-ddTHH:mm:ss");
+                string DataRecebimento = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
                 string protocolo = "Arquivo " + envio.Arquivo.Trim() + "_" + envio.EnviarLoteRpsEnvio.LoteRps.NumeroLote + " gerado com sucesso";
                 resposta = "<EnviarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><NumeroLote>" + envio.EnviarLoteRpsEnvio.LoteRps.NumeroLote + "</NumeroLote><DataRecebimento>" + DataRecebimento + "</DataRecebimento><Protocolo>" + protocolo + "</Protocolo></EnviarLoteRpsResposta>";
             }
