@@ -149,7 +149,7 @@ namespace plugins
                 // Registro 2
                 numeroNFSe = InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero.ToString();
                 dataEmissao = this.data(
-                    envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[nfse].InfDeclaracaoPrestacaoServico.Rps.DataEmissao);
+                    InfDeclaracaoPrestacaoServico.Rps.DataEmissao);
                 // Service place is "2" when the provider's municipality code differs from the
                 // service's municipality code, otherwise "1".
                 if (envio.ComplementoLote.DadosPrestador.Endereco.CodigoMunicipio !=
